@@ -1,4 +1,3 @@
-using FileRecovery.Properties;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
