@@ -238,6 +238,7 @@ namespace FileRecovery.ViewModels
                 ScannerViewVisibility = Visibility.Visible;
                 ScannedViewVisibility = Visibility.Visible;
                 ScanningViewVisibility = Visibility.Collapsed;
+                HasDeletedFilesVisibility = Visibility.Visible;
 
                 SelectedDisk.DeletedFileList.ForEach(file => DeletedFileList.Add(file));
             }
@@ -276,8 +277,8 @@ namespace FileRecovery.ViewModels
                 return;
             }
 
-            // Files rated High or Medium are counted here and trigger the warning dialog.
-            int potentiallyCorruptedFiles = filesToBeSaved.Count(f => f.ThisFile.ChanceOfRecovery == FileSystems.FileSystem.FileRecoveryStatus.High || f.ThisFile.ChanceOfRecovery == FileSystems.FileSystem.FileRecoveryStatus.Medium);
+            // Files rated Medium or Low are counted here and trigger the warning dialog.
+            int potentiallyCorruptedFiles = filesToBeSaved.Count(f => f.ThisFile.ChanceOfRecovery == FileSystems.FileSystem.FileRecoveryStatus.Medium || f.ThisFile.ChanceOfRecovery == FileSystems.FileSystem.FileRecoveryStatus.Low);
             
             if (potentiallyCorruptedFiles > 0)
             {
@@ -323,11 +324,7 @@ namespace FileRecovery.ViewModels
             // A new list is taken, so later clearing of DeletedFileList does not empty the cache.
             SelectedDisk.DeletedFileList = new List<DeletedFileItemViewModel>(DeletedFileList);
 
-            // Stays visible once set; it is never collapsed here when a later scan finds nothing.
-            if (DeletedFileList.Count > 0)
-            {
-                HasDeletedFilesVisibility = Visibility.Visible;
-            }
+            HasDeletedFilesVisibility = DeletedFileList.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
             IsScanned = true;
         }
@@ -373,11 +370,12 @@ namespace FileRecovery.ViewModels
             }
         }
         /// <summary>
-        /// Names are made valid first. Clashes with files already on disk get " (n)" added before
-        /// the extension; for example a.txt becomes a (1).txt, then a (2).txt.
+        /// Names are made valid first. Clashes with files already on disk or queued in this batch
+        /// get " (n)" added before the extension; for example a.txt becomes a (1).txt, then a (2).txt.
         /// </summary>
         public void SaveMultipleFiles(IEnumerable<IFileSystemNode> nodes, string folderPath)
         {
+            var queuedPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (var node in nodes)
             {
                 var fileName = PathUtils.MakeFileNameValid(node.Name);
@@ -385,11 +383,8 @@ namespace FileRecovery.ViewModels
 
                 // Prevent files from overwriting each other, if there is more than
                 // one into the same place on the disk.
-                if (File.Exists(outputPath))
+                if (File.Exists(outputPath) || queuedPaths.Contains(outputPath))
                 {
-                    // Only existing files are checked. Two nodes with the same name in one batch
-                    // both resolve to the same path, because the earlier one is only queued and
-                    // not yet written.
                     var counter = 1;
                     string newPath;
                     do
@@ -397,10 +392,11 @@ namespace FileRecovery.ViewModels
                         newPath = Path.Combine(Path.GetDirectoryName(outputPath),
                             $"{Path.GetFileNameWithoutExtension(outputPath)} ({counter}){Path.GetExtension(outputPath)}");
                         counter++;
-                    } while (File.Exists(newPath));
+                    } while (File.Exists(newPath) || queuedPaths.Contains(newPath));
 
                     outputPath = newPath;
                 }
+                queuedPaths.Add(outputPath);
 
                 SaveSingleFile(node, outputPath);
             }
