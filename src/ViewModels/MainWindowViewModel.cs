@@ -30,6 +30,7 @@ namespace FileRecovery.ViewModels
         private int progress;
         private Visibility homePageBdVisibility;
         private DiskItemViewModel selectedDisk;
+        private DiskItemViewModel scannedDisk;
         /// <summary>
         /// Created once per view model, so every restore batch shares the same queue and the same
         /// Finished handler.
@@ -185,6 +186,8 @@ namespace FileRecovery.ViewModels
             // results from an earlier scan.
             SelectedDisk?.DeletedFileList?.Clear();
             var fileSystem = (IFileSystemStore)SelectedDisk?.ThisDisk;
+            // Kept so the results go to this disk even if another one is selected mid-scan.
+            scannedDisk = SelectedDisk;
             // A new scanner is built for every scan; handlers are attached before StartScan so
             // ScanStarted and early progress are not missed.
             ThisScanner = new Scanner(fileSystem.ToString(), fileSystem.FS, this);
@@ -322,7 +325,7 @@ namespace FileRecovery.ViewModels
             Progress = 0;
             ThisScanner = null;
             // A new list is taken, so later clearing of DeletedFileList does not empty the cache.
-            SelectedDisk.DeletedFileList = new List<DeletedFileItemViewModel>(DeletedFileList);
+            scannedDisk.DeletedFileList = new List<DeletedFileItemViewModel>(DeletedFileList);
 
             HasDeletedFilesVisibility = DeletedFileList.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
