@@ -217,12 +217,12 @@ namespace FileRecovery.Controls
                 get
                 {
                     // Keys are exact region codes. Any code without captions, such as "pt-BR",
-                    // falls back to the en-US entry.
+                    // falls back to the en-US entry; null until the captions are loaded.
                     if (_companyInformationDictionary.ContainsKey(_language))
                     {
                         return _companyInformationDictionary[_language];
                     }
-                    return _companyInformationDictionary["en-US"];
+                    return _companyInformationDictionary.ContainsKey("en-US") ? _companyInformationDictionary["en-US"] : null;
                 }
             }
 
@@ -361,21 +361,26 @@ namespace FileRecovery.Controls
             {
                 // Dictionary.Add throws on a duplicate key, so each region code may appear once.
                 // Arguments follow the TitleModel constructor order: developer, website, email,
-                // phone, privacy policy, user agreement, our products.
+                // phone, privacy policy, user agreement, our products. The dictionary is filled off
+                // the UI thread and only then replaces the empty one, so no caption is read while
+                // it is written; the captions are then announced again.
+                var dictionary = new Dictionary<string, TitleModel>();
                 await Task.Run(() =>
                 {
-                    _companyInformationDictionary.Add("zh-CN", new TitleModel("开发者", "产品官网", "邮箱", "电话", "隐私政策", "用户协议", "我们的产品"));
-                    _companyInformationDictionary.Add("en-US", new TitleModel("Developer", "Product official website", "Mailbox", "Phone", "Privacy Policy", "User Agreement", "Our products"));
-                    _companyInformationDictionary.Add("fr-FR", new TitleModel("Les développeurs", "Site officiel du produit", "Boites aux lettres", "Téléphone", "Politique de confidentialité", "Accord de l'utilisateur", "Nos produits"));
-                    _companyInformationDictionary.Add("de-DE", new TitleModel("Entwickler", "Produkt offizielle Website", "Briefkasten", "Telefon", "Datenschutz-Bestimmungen", "Nutzungsbedingungen", "Unsere Produkte"));
-                    _companyInformationDictionary.Add("vi-VN", new TitleModel("Nhà phát triển", "Trang web chính thức của sản phẩm", "Hộp thư", "Điện thoại", "Chính sách bảo mật", "sự thỏa thuận của người dùng", "Sản phẩm của chúng tôi"));
-                    _companyInformationDictionary.Add("pt-PT", new TitleModel("Desenvolvedores", "Site oficial do produto", "Caixa de correio", "telefone", "Política de Privacidade", "Termo de Acordo do Usuário", "Nossos produtos"));
-                    _companyInformationDictionary.Add("ru-RU", new TitleModel("Разработчики", "Официальный сайт продукта", "Почтовый ящик", "Телефон", "политика конфиденциальности", "Пользовательское Соглашение", "Наши продукты"));
-                    _companyInformationDictionary.Add("ja-JP", new TitleModel("開発者", "製品公式サイト", "メールボックス", "電話", "個人情報保護方針", "ユーザー規約", "当社の製品"));
-                    _companyInformationDictionary.Add("es-ES", new TitleModel("Desarrolladores", "Sitio web oficial del producto", "Buzón", "Teléfono", "Política de privacidad", "Acuerdo del Usuario", "Nuestros productos"));
-                    _companyInformationDictionary.Add("ko-KR", new TitleModel("개발자", "제품 공식 웹 사이트", "사서함", "전화", "개인 정보 정책", "사용자 동의", "우리의 제품"));
-                    _companyInformationDictionary.Add("th-TH", new TitleModel("นักพัฒนา", "เว็บไซต์อย่างเป็นทางการของผลิตภัณฑ์", "ตู้จดหมาย", "โทรศัพท์", "นโยบายความเป็นส่วนตัว", "ข้อตกลงการใช้", "ผลิตภัณฑ์ของเรา"));
+                    dictionary.Add("zh-CN", new TitleModel("开发者", "产品官网", "邮箱", "电话", "隐私政策", "用户协议", "我们的产品"));
+                    dictionary.Add("en-US", new TitleModel("Developer", "Product official website", "Mailbox", "Phone", "Privacy Policy", "User Agreement", "Our products"));
+                    dictionary.Add("fr-FR", new TitleModel("Les développeurs", "Site officiel du produit", "Boites aux lettres", "Téléphone", "Politique de confidentialité", "Accord de l'utilisateur", "Nos produits"));
+                    dictionary.Add("de-DE", new TitleModel("Entwickler", "Produkt offizielle Website", "Briefkasten", "Telefon", "Datenschutz-Bestimmungen", "Nutzungsbedingungen", "Unsere Produkte"));
+                    dictionary.Add("vi-VN", new TitleModel("Nhà phát triển", "Trang web chính thức của sản phẩm", "Hộp thư", "Điện thoại", "Chính sách bảo mật", "sự thỏa thuận của người dùng", "Sản phẩm của chúng tôi"));
+                    dictionary.Add("pt-PT", new TitleModel("Desenvolvedores", "Site oficial do produto", "Caixa de correio", "telefone", "Política de Privacidade", "Termo de Acordo do Usuário", "Nossos produtos"));
+                    dictionary.Add("ru-RU", new TitleModel("Разработчики", "Официальный сайт продукта", "Почтовый ящик", "Телефон", "политика конфиденциальности", "Пользовательское Соглашение", "Наши продукты"));
+                    dictionary.Add("ja-JP", new TitleModel("開発者", "製品公式サイト", "メールボックス", "電話", "個人情報保護方針", "ユーザー規約", "当社の製品"));
+                    dictionary.Add("es-ES", new TitleModel("Desarrolladores", "Sitio web oficial del producto", "Buzón", "Teléfono", "Política de privacidad", "Acuerdo del Usuario", "Nuestros productos"));
+                    dictionary.Add("ko-KR", new TitleModel("개발자", "제품 공식 웹 사이트", "사서함", "전화", "개인 정보 정책", "사용자 동의", "우리의 제품"));
+                    dictionary.Add("th-TH", new TitleModel("นักพัฒนา", "เว็บไซต์อย่างเป็นทางการของผลิตภัณฑ์", "ตู้จดหมาย", "โทรศัพท์", "นโยบายความเป็นส่วนตัว", "ข้อตกลงการใช้", "ผลิตภัณฑ์ของเรา"));
                 });
+                _companyInformationDictionary = dictionary;
+                OnPropertyChanged(string.Empty);
             }
 
             private async void ProductsInitAsync()
@@ -420,24 +425,22 @@ namespace FileRecovery.Controls
 
             private void LanguageChangedEventHandler(string region)
             {
-                // Until at least one product has been added, nothing is updated, not even
-                // _language. An empty or not yet loaded catalogue leaves the captions in the
-                // language read at construction.
+                // Stored before notifying so the caption getters read the new code.
+                _language = region;
+                OnPropertyChanged("Developer");
+                OnPropertyChanged("WebSite");
+                OnPropertyChanged("Email");
+                OnPropertyChanged("Phone");
+                OnPropertyChanged("PrivacyPolicy");
+                // Only the _Value members that depend on _language are announced again; the
+                // other _Value members are constants.
+                OnPropertyChanged("PrivacyPolicy_Value");
+                OnPropertyChanged("UserAgreement");
+                OnPropertyChanged("UserAgreement_Value");
+                OnPropertyChanged("OurProducts");
+                // Products not yet loaded are named in the current language when they load.
                 if (ProductsObservableCollection.Count > 0)
                 {
-                    // Stored before notifying so the caption getters read the new code.
-                    _language = region;
-                    OnPropertyChanged("Developer");
-                    OnPropertyChanged("WebSite");
-                    OnPropertyChanged("Email");
-                    OnPropertyChanged("Phone");
-                    OnPropertyChanged("PrivacyPolicy");
-                    // Only the _Value members that depend on _language are announced again; the
-                    // other _Value members are constants.
-                    OnPropertyChanged("PrivacyPolicy_Value");
-                    OnPropertyChanged("UserAgreement");
-                    OnPropertyChanged("UserAgreement_Value");
-                    OnPropertyChanged("OurProducts");
                     foreach (ProductModel product in ProductsObservableCollection)
                     {
                         // As in the initial load, a region with no entry falls back to en-US.
@@ -466,7 +469,7 @@ namespace FileRecovery.Controls
                     // On .NET Framework Process.Start hands the string to the shell, so a URL
                     // opens in the default browser. Any exception is caught below.
                     System.Diagnostics.Process.Start(url);
-                    return false;
+                    return true;
                 }
                 catch (Exception ex)
                 {
