@@ -53,8 +53,8 @@ namespace FileRecovery.Controls
                     LanguageType[] languageTypes = (LanguageType[])Enum.GetValues(type);
                     foreach (var item in languageTypes)
                     {
-                        var members = type.GetField(item.ToString());
-                        var attributes = members.GetCustomAttributes(typeof(LanguageAttribute), false);
+                        var field = type.GetField(item.ToString());
+                        var attributes = field.GetCustomAttributes(typeof(LanguageAttribute), false);
                         if (attributes != null && attributes.Length > 0)
                         {
                             var attribute = ((LanguageAttribute)attributes[0]);
@@ -102,20 +102,20 @@ namespace FileRecovery.Controls
                 {
                     this.CurrentItem = _language;
                 }
-                List<ResourceDictionary> dtctionaryList = new List<ResourceDictionary>();
+                List<ResourceDictionary> dictionaryList = new List<ResourceDictionary>();
                 foreach (ResourceDictionary dictionary in Application.Current.Resources.MergedDictionaries)
                 {
-                    dtctionaryList.Add(dictionary);
+                    dictionaryList.Add(dictionary);
                 }
                 // The resource file is looked up by the full code held in _language, not by the
                 // matched entry. If no merged dictionary has exactly that source, en-US.xaml is
                 // used instead.
                 string requestedCulture = string.Format(@"Resources/Languages/{0}.xaml", _language);
-                ResourceDictionary resourceDictionary = dtctionaryList.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
+                ResourceDictionary resourceDictionary = dictionaryList.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
                 if (resourceDictionary == null)
                 {
                     requestedCulture = @"Resources/Languages/en-US.xaml";
-                    resourceDictionary = dtctionaryList.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
+                    resourceDictionary = dictionaryList.FirstOrDefault(d => d.Source.OriginalString.Equals(requestedCulture));
                 }
                 // Removing and re-adding moves the dictionary to the end of MergedDictionaries. In
                 // WPF the last merged dictionary wins for duplicate keys, so its strings override
