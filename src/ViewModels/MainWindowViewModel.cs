@@ -185,7 +185,7 @@ namespace FileRecovery.ViewModels
             // The per-disk cache is cleared too, so switching away mid-scan and back does not show
             // results from an earlier scan.
             SelectedDisk?.DeletedFileList?.Clear();
-            var fileSystem = (IFileSystemStore)SelectedDisk?.ThisDisk;
+            var fileSystem = SelectedDisk?.ThisDisk;
             // Kept so the results go to this disk even if another one is selected mid-scan.
             scannedDisk = SelectedDisk;
             // A new scanner is built for every scan; handlers are attached before StartScan so
@@ -297,8 +297,8 @@ namespace FileRecovery.ViewModels
                 }
             }
 
-            var savePath = new System.Windows.Forms.FolderBrowserDialog();
-            if (savePath.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
+            if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 var toBeSaved = new List<IFileSystemNode>();
                 foreach (var file in filesToBeSaved)
@@ -308,7 +308,7 @@ namespace FileRecovery.ViewModels
                         toBeSaved.Add(file.ThisFile.GetFileSystemNode());
                 }
 
-                SaveMultipleFiles(toBeSaved, savePath.SelectedPath);
+                SaveMultipleFiles(toBeSaved, folderBrowserDialog.SelectedPath);
             }
         }
 
