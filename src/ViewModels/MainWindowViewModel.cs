@@ -185,7 +185,7 @@ namespace FileRecovery.ViewModels
             // The per-disk cache is cleared too, so switching away mid-scan and back does not show
             // results from an earlier scan.
             SelectedDisk?.DeletedFileList?.Clear();
-            var fileSystem = SelectedDisk?.ThisDisk;
+            var fileSystem = (IFileSystemStore)SelectedDisk?.ThisDisk;
             // Kept so the results go to this disk even if another one is selected mid-scan.
             scannedDisk = SelectedDisk;
             // A new scanner is built for every scan; handlers are attached before StartScan so
